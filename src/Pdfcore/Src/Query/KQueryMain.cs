@@ -1,7 +1,6 @@
 using System;
 using Newtonsoft.Json.Linq;
 using Pdfcore.Src.Protocol;
-using Pdfcore.Src.Protocol.Convert;
 using Pdfcore.Src.Defines;
 using Pdfcore.Src.Work;
 using Pdfcore.Src.Query.Page;

@@ -1,0 +1,9 @@
+namespace Pdfcore.Src.Defines
+{
+    /// <summary>
+    /// The application that runs the workers.
+    /// </summary>
+    interface IApp
+    {
+    }
+}
