@@ -116,22 +116,23 @@ namespace Pdfcore.Tests
             Assert.Equal(1, dispatcher.outputs[nResults - 1].result);
         }
 
+        // A PDF with no user password opens without one, and so reaches the "no password" answer.
         [Theory]
-        [InlineData(null, "", 0, 0)]
-        [InlineData(null, "wrong", 0, 0)]
-        [InlineData(null, "secret", 1, 0)]
-        [InlineData("1", "", 0, 1)]
-        [InlineData("1", "wrong", 0, 1)]
-        [InlineData("1", "secret", 1, 0)]
-        public void TheAnswerForAPasswordOfAnEncryptedPdf(string strTryNo, string strPassword, int nPwdCorrect, int nExitCode)
+        [InlineData(null, "", "", 0, 2, 0)]
+        [InlineData(null, "secret", "wrong", 0, -1, 0)]
+        [InlineData(null, "secret", "secret", 1, 2, 0)]
+        [InlineData("1", "", "", 0, 2, 0)]
+        [InlineData("1", "secret", "wrong", 0, -1, 1)]
+        [InlineData("1", "secret", "secret", 1, 2, 0)]
+        public void TheAnswerForAPasswordOfAnEncryptedPdf(string strTryNo, string strUserPassword, string strPassword, int nPwdCorrect, int nPages, int nExitCode)
         {
-            string strPdf = TestFiles.Encrypt(TestFiles.Pdf(TestFiles.NewFolder(), "a.pdf", "text", "more"), "secret");
+            string strPdf = TestFiles.Encrypt(TestFiles.Pdf(TestFiles.NewFolder(), "a.pdf", "text", "more"), strUserPassword);
 
             var (nExit, lines) = TestFiles.Run("get_file_info", new { files = new[] { new { path = strPdf } }, password = strPassword, tryNo = strTryNo });
 
             Assert.Equal(1, (int)lines[0]["is_encrypted"]);
             Assert.Equal(nPwdCorrect, (int)lines[0]["is_pwd_correct"]);
-            Assert.Equal(nPwdCorrect == 1 ? 2 : -1, (int)lines[0]["page_count"]);
+            Assert.Equal(nPages, (int)lines[0]["page_count"]);
             Assert.Equal(nExitCode, nExit);
         }
 
