@@ -64,15 +64,22 @@ namespace Aspose
         }
 
         /// <summary>
-        /// The page count (or slide count) stored in the document's properties; throws for an
-        /// encrypted file, which cannot be opened without its password.
+        /// Throws for an encrypted file, which cannot be opened without its password.
         /// </summary>
-        public static int StoredCount(string file, bool bSlides)
+        public static void CheckNotEncrypted(string file)
         {
             if (IsEncrypted(file))
             {
                 throw new InvalidOperationException("The file is encrypted and needs a password.");
             }
+        }
+
+        /// <summary>
+        /// The page count (or slide count) stored in the document's properties.
+        /// </summary>
+        public static int StoredCount(string file, bool bSlides)
+        {
+            CheckNotEncrypted(file);
             if (IsCompoundFile(file))
             {
                 using (FileStream fs = File.OpenRead(file))
@@ -179,10 +186,7 @@ namespace Aspose.Cells
     {
         public Workbook(string file)
         {
-            if (OfficeFile.IsEncrypted(file))
-            {
-                throw new InvalidOperationException("The file is encrypted and needs a password.");
-            }
+            OfficeFile.CheckNotEncrypted(file);
             using (IWorkbook wb = WorkbookFactory.Create(file))
             {
                 Worksheets = new WorksheetCollection { Count = wb.NumberOfSheets };

@@ -65,7 +65,7 @@ namespace Pdfcore.Tests
         }
 
         /// <summary>
-        /// Encrypts a PDF with a user password, with the qpdf command-line tool.
+        /// Encrypts a PDF with the qpdf command-line tool; an empty user password opens it without one.
         /// </summary>
         public static string Encrypt(string strPdf, string strUserPassword)
         {
