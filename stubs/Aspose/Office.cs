@@ -144,7 +144,7 @@ namespace Aspose.Words
 
 namespace Aspose.Slides
 {
-    public class Presentation
+    public class Presentation : IDisposable
     {
         public Presentation(string file)
         {
@@ -152,6 +152,13 @@ namespace Aspose.Slides
         }
 
         public SlideCollection Slides { get; private set; }
+
+        /// <summary>
+        /// The file was closed once its slide count was read; nothing is held.
+        /// </summary>
+        public void Dispose()
+        {
+        }
     }
 
     public class SlideCollection

@@ -1,5 +1,6 @@
 // Stand-in for Aspose.Pdf (a paid library, not served here): only the members that Pdfcore calls,
 // handing the PDF work on to PdfPig. No licence or evaluation logic.
+using System;
 using System.Collections;
 using System.Collections.Generic;
 using UglyToad.PdfPig;
@@ -7,17 +8,19 @@ using UglyToad.PdfPig.Exceptions;
 
 namespace Aspose.Pdf
 {
-    public class Document
+    public class Document : IDisposable
     {
+        private readonly PdfDocument m_doc;
+
         /// <summary>
         /// Opens the file with the password (null counts as none); a wrong or missing password for
         /// a file that needs one throws.
         /// </summary>
         public Document(string file, string password)
         {
-            PdfDocument doc = PdfDocument.Open(file, new ParsingOptions { Password = password ?? "" });
-            IsEncrypted = doc.IsEncrypted;
-            Pages = new PageCollection(doc);
+            m_doc = PdfDocument.Open(file, new ParsingOptions { Password = password ?? "" });
+            IsEncrypted = m_doc.IsEncrypted;
+            Pages = new PageCollection(m_doc);
         }
 
         public PageCollection Pages { get; private set; }
@@ -30,6 +33,11 @@ namespace Aspose.Pdf
         public void Decrypt()
         {
             IsEncrypted = false;
+        }
+
+        public void Dispose()
+        {
+            m_doc.Dispose();
         }
     }
 
@@ -87,7 +95,7 @@ namespace Aspose.Pdf.Text
 
 namespace Aspose.Pdf.Facades
 {
-    public class PdfFileInfo
+    public class PdfFileInfo : IDisposable
     {
         /// <summary>
         /// Needs no password: a file that will not open without one is encrypted.
@@ -108,5 +116,12 @@ namespace Aspose.Pdf.Facades
         }
 
         public bool IsEncrypted { get; private set; }
+
+        /// <summary>
+        /// The file was closed once it was read; nothing is held.
+        /// </summary>
+        public void Dispose()
+        {
+        }
     }
 }

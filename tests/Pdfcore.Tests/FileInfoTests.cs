@@ -85,6 +85,25 @@ namespace Pdfcore.Tests
         }
 
         [Fact]
+        public void EachFileGetsItsOwnErrorAndImageFlags()
+        {
+            string strFolder = TestFiles.NewFolder();
+            string strImage = TestFiles.Pdf(strFolder, "a.pdf", null, null);
+            string strPng = Path.Combine(strFolder, "b.png");
+            File.WriteAllText(strPng, "x");
+            var files = new[] { new { path = strImage }, new { path = Path.Combine(strFolder, "none.pdf") }, new { path = strPng } };
+
+            var (nExit, lines) = TestFiles.Run("get_files_info", new { files, password = "", check_img_pdf = 1 });
+
+            Assert.Equal(7, lines.Count);
+            Assert.Equal(1, (int)lines[1]["is_image_pdf"]);
+            Assert.Equal("file not exist.", (string)lines[3]["error"]);
+            Assert.Equal(-1, (int)lines[3]["is_image_pdf"]);
+            Assert.Equal("", (string)lines[5]["error"]);
+            Assert.Equal(-1, (int)lines[5]["is_image_pdf"]);
+        }
+
+        [Fact]
         public void TheSettingsAreReadFromTheirSection()
         {
             string strFolder = TestFiles.NewFolder();

@@ -24,8 +24,7 @@ namespace Pdfcore.Src.Query.FileInfo
     {
         public string m_strErrorInfo = "";
         /// <summary>
-        /// -1 means not checked; GetDeepInfo sets these to 0 or 1 and they carry over to later
-        /// files handled by the same instance.
+        /// -1 means not checked; GetDeepInfo sets these to 0 or 1 for the file at hand.
         /// </summary>
         public int m_nImagePdf = -1;
         public int m_nUnReadablePdf = -1;
@@ -60,6 +59,10 @@ namespace Pdfcore.Src.Query.FileInfo
             }
             foreach(KFilePointer kfile in input.files)
             {
+                // Each file starts with no error and unchecked flags.
+                m_strErrorInfo = "";
+                m_nImagePdf = -1;
+                m_nUnReadablePdf = -1;
                 // OFD files always go to the native library, which is the only path that can read
                 // them.
                 bool isOfd = Path.GetExtension(kfile.path).ToLower() == ".ofd";
@@ -67,8 +70,8 @@ namespace Pdfcore.Src.Query.FileInfo
                 bool bOK = false;
                 // PDFs go native only when native mode is on and the request has a tryNo that is
                 // allowed; an empty tryNos allows any tryNo. Example: tryNos "2,3" with tryNo "3"
-                // goes native. The match is a substring test, so "1" would also match "12".
-                if (isOfd|| (workType == fpconvert.PDF.NATIVE_WORK && isPdf && !string.IsNullOrEmpty(input.tryNo) && (string.IsNullOrEmpty(this.tryNos) || tryNos.Contains(input.tryNo)))) //native
+                // goes native.
+                if (isOfd|| (workType == fpconvert.PDF.NATIVE_WORK && isPdf && !string.IsNullOrEmpty(input.tryNo) && (string.IsNullOrEmpty(this.tryNos) || tryNos.Split(',', StringSplitOptions.TrimEntries).Contains(input.tryNo)))) //native
                 {
                     bOK = ProcessSingleFileByNative(nTaskId, input, kfile, json);
                 }
@@ -122,8 +125,6 @@ namespace Pdfcore.Src.Query.FileInfo
             }
             catch(Exception ex)
             {
-                // Written to the instance field, so this message is also sent with every later
-                // file handled by the same object.
                 m_strErrorInfo = ex.Message;
 
                 KLog.WriteLog("ProcessSingleFileByNative Fail, error:"+ex.Message);
@@ -187,15 +188,16 @@ namespace Pdfcore.Src.Query.FileInfo
                 }
 
                 p = System.IntPtr.Zero;
-                // Unlike the call above, this result is read without checking for a null pointer;
-                // a null makes the parsing throw and the file is marked failed.
                 retCode = fpconvert.PDF.MarioFun(null, fpconvert.PDF.CODE_GET_MAX_SCALE, nTaskId, strInput, ref p);
-                string json_res1 = System.Runtime.InteropServices.Marshal.PtrToStringUni(p);
-                JObject json_out1 = JObject.Parse(json_res1);
+                if (p != System.IntPtr.Zero)
+                {
+                    string json_res1 = System.Runtime.InteropServices.Marshal.PtrToStringUni(p);
+                    JObject json_out1 = JObject.Parse(json_res1);
 
-                fpconvert.PDF.MarioRelease(ref p);
-                nMaxScale = json_out1.Value<int>("max_scale");
-                KLog.WriteLog("max scale:" + nMaxScale + " file:" + file.path);
+                    fpconvert.PDF.MarioRelease(ref p);
+                    nMaxScale = json_out1.Value<int>("max_scale");
+                    KLog.WriteLog("max scale:" + nMaxScale + " file:" + file.path);
+                }
 
                 output.path = file.path;
                 output.page_count = nPage;
@@ -257,7 +259,7 @@ namespace Pdfcore.Src.Query.FileInfo
                 string strExt = Path.GetExtension(strFile).ToLower();
                 if (strExt == ".pdf")
                 {
-                    PdfFileInfo pdfinfo = new PdfFileInfo(strFile);
+                    using PdfFileInfo pdfinfo = new PdfFileInfo(strFile);
                     if (pdfinfo.IsEncrypted) type = 1;
                     else type = 0;
                 }
@@ -305,7 +307,7 @@ namespace Pdfcore.Src.Query.FileInfo
                 string strExt = Path.GetExtension(strFile).ToLower();
                 if (strExt == ".pdf")
                 {
-                    Aspose.Pdf.Document pdfdoc = new Aspose.Pdf.Document(strFile, strPassword);
+                    using Aspose.Pdf.Document pdfdoc = new Aspose.Pdf.Document(strFile, strPassword);
                     if (!pdfdoc.IsEncrypted)
                     {
                         type = -1;
@@ -403,7 +405,7 @@ namespace Pdfcore.Src.Query.FileInfo
             {
                 throw new Exception("file not exist.");
             }
-            Aspose.Pdf.Document doc = new Aspose.Pdf.Document(strFile, strPassword);
+            using Aspose.Pdf.Document doc = new Aspose.Pdf.Document(strFile, strPassword);
             return doc.Pages.Count;
         }
 
@@ -437,7 +439,7 @@ namespace Pdfcore.Src.Query.FileInfo
             int nPage = 0;
             try
             {
-                Aspose.Slides.Presentation doc = new Aspose.Slides.Presentation(strFile);
+                using Aspose.Slides.Presentation doc = new Aspose.Slides.Presentation(strFile);
                 nPage = doc.Slides.Count;
             }
             catch(Exception ex)
@@ -487,7 +489,7 @@ namespace Pdfcore.Src.Query.FileInfo
                     throw new Exception("file not exist.");
                 }
 
-                Aspose.Pdf.Document doc = new Aspose.Pdf.Document(strFile, strPassword);
+                using Aspose.Pdf.Document doc = new Aspose.Pdf.Document(strFile, strPassword);
                 int nImageCount = 0;
                 int nUnknown = 0;
                 int nValidPage = 0;

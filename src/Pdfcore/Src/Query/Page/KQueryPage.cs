@@ -98,7 +98,7 @@ namespace Pdfcore.Src.Query.Page
             }
             // A wrong password makes the library throw, and the file is then reported with result
             // 0.
-            Aspose.Pdf.Document doc = new Aspose.Pdf.Document(strFile, strPassword);
+            using Aspose.Pdf.Document doc = new Aspose.Pdf.Document(strFile, strPassword);
             return doc.Pages.Count;
         }
 
