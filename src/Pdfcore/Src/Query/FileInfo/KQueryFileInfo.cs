@@ -91,7 +91,6 @@ namespace Pdfcore.Src.Query.FileInfo
         private bool ProcessSingleFileByNative(int nTaskId, KInput input, KFilePointer file, JObject json)
         {
             bool bOK = false;
-            string strError = "";          
             KOutputFileInfo output = new KOutputFileInfo();
             try
             {
@@ -140,7 +139,6 @@ namespace Pdfcore.Src.Query.FileInfo
         protected bool ProcessSingleFile(int nTaskId, KInput input, KFilePointer file,JObject json)
         {
             bool bOK = false;
-            string strError = "";
             int nPage = -1;
             int nIsEnc = -1;
             int nPwdOk = -1;
@@ -174,7 +172,6 @@ namespace Pdfcore.Src.Query.FileInfo
                 // Return codes are ignored; only a non-null result pointer is taken to mean an
                 // answer.
                 int retCode = fpconvert.PDF.MarioFun(null, fpconvert.PDF.CODE_PDF_CANTO_CAD, nTaskId, strInput, ref p);
-                bool bret = false;
 
                 if (p != System.IntPtr.Zero)
                 {
@@ -182,8 +179,7 @@ namespace Pdfcore.Src.Query.FileInfo
                     JObject json_out = JObject.Parse(json_res);
 
                     fpconvert.PDF.MarioRelease(ref p);
-                    bret = json_out.Value<bool>("ret");
-                    nCanToCad = bret ? 1 : 0;
+                    nCanToCad = json_out.Value<bool>("ret") ? 1 : 0;
                     KLog.WriteLog("can to cad:" + nCanToCad + " file:" + file.path);
                 }
 
@@ -596,7 +592,7 @@ namespace Pdfcore.Src.Query.FileInfo
                 nUnknown++;
             }
 
-            double d = (double)(nUnknown) / (double)(strText.Length);
+            double d = (double)nUnknown / strText.Length;
             return d > 0.4;
         }
 
