@@ -187,11 +187,11 @@ namespace Pdfcore.Src.Query.FileInfo
                 retCode = fpconvert.PDF.MarioFun(null, fpconvert.PDF.CODE_GET_MAX_SCALE, nTaskId, strInput, ref p);
                 if (p != System.IntPtr.Zero)
                 {
-                    string json_res1 = System.Runtime.InteropServices.Marshal.PtrToStringUni(p);
-                    JObject json_out1 = JObject.Parse(json_res1);
+                    string json_res = System.Runtime.InteropServices.Marshal.PtrToStringUni(p);
+                    JObject json_out = JObject.Parse(json_res);
 
                     fpconvert.PDF.MarioRelease(ref p);
-                    nMaxScale = json_out1.Value<int>("max_scale");
+                    nMaxScale = json_out.Value<int>("max_scale");
                     KLog.WriteLog("max scale:" + nMaxScale + " file:" + file.path);
                 }
 
@@ -618,8 +618,8 @@ namespace Pdfcore.Src.Query.FileInfo
         {
             if(strPageText.Length > 10)
             {
-                bool bDump = CalcSimilar(strPageText, dic);
-                if(bDump) return true;
+                bool bSimilar = CalcSimilar(strPageText, dic);
+                if(bSimilar) return true;
                 return false;
             }
             return true;

@@ -45,21 +45,21 @@ namespace Pdfcore.Src.Query.ScanImagePdf
             }
 
             DirectoryInfo di = new DirectoryInfo(input.dir_path);
-            System.IO.FileInfo[] mfi = di.GetFiles();
-            foreach(var mi in mfi)
+            System.IO.FileInfo[] files = di.GetFiles();
+            foreach(var file in files)
             {
                 try
                 {
                     // Built with a null dispatcher, which is fine only because GetDeepInfo never
                     // sends a result.
                     KQueryFileInfo queryFileInfo = new KQueryFileInfo(null);
-                    bool bFind = queryFileInfo.GetDeepInfo(mi.FullName, input.password);
+                    bool bFind = queryFileInfo.GetDeepInfo(file.FullName, input.password);
                     if(bFind)
                     {
                         // Appends, so the lists grow across runs; the writer is closed for each
                         // file so lines are already on disk if the loop stops.
                         StreamWriter sw = File.AppendText(input.output_path);
-                        sw.WriteLine(mi.FullName);
+                        sw.WriteLine(file.FullName);
                         sw.Flush();
                         sw.Close();
                         sw.Dispose();
@@ -67,7 +67,7 @@ namespace Pdfcore.Src.Query.ScanImagePdf
                     else
                     {
                         StreamWriter sw = File.AppendText(input.output_path+"other");
-                        sw.WriteLine(mi.FullName);
+                        sw.WriteLine(file.FullName);
                         sw.Flush();
                         sw.Close();
                         sw.Dispose();
