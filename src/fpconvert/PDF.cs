@@ -42,7 +42,7 @@ namespace fpconvert
         /// Cdecl must match the native library's convention, or the stack is corrupted when the
         /// callback returns.
         /// </summary>
-        [UnmanagedFunctionPointerAttribute(CallingConvention.Cdecl)]
+        [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
         public delegate int MarioCallback(int code, int subcode, int taskid, [MarshalAs(UnmanagedType.LPWStr)] string wstr, ref IntPtr outstr);
 
         /// <summary>
